@@ -2,10 +2,10 @@ namespace TagService.Models
 {
     public class Status
     {
-        public Status(string msg, bool isSuccess = true)
+        public Status(string msg, bool withDelay = true)
         {
             Message = msg;
-            IsSuccess = isSuccess;
+            IsSuccess = withDelay;
         }
 
         /// <summary>
