@@ -112,9 +112,6 @@ namespace TagService
             this.DataContext = this;
             InitNotifyIcon();
 
-            // The instance is not kept in this constructor.
-            new Reader();            
-
             App.SipServer = new SIP.SIP();
             // The SIP server object always exists, but it connects only when UseSip is on.
             if (Settings.Instance.UseSip)
@@ -240,7 +237,7 @@ namespace TagService
         {
             // Tags with no readable data are skipped, and so is everything when EAS is set to not
             // change.
-            if (string.IsNullOrEmpty(tag.ToString()) || Settings.Instance.EasMode == EasMode.NotChange)
+            if (string.IsNullOrEmpty(tag.ToString()) || Settings.Instance.EasMode == EasMode.None)
                 return;
 
             var easFunc = Settings.Instance.EasMode == EasMode.On ? new EasFunc(App.Reader.SetEas) : new EasFunc(App.Reader.UnsetEas);
