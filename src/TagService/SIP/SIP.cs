@@ -148,10 +148,10 @@ namespace TagService.SIP
         public bool Connect()
         {
             // Drops any existing connection before opening a new one, so the socket is always
-            // fresh.
+            // fresh. With NeedLogin on, connecting also logs in.
             Disconnect();
             
-            return _client.Connect();
+            return _client.Connect() && (!Settings.Instance.ConnectOptions.NeedLogin || Login().IsLoginOk);
         }
 
         /// <summary>
