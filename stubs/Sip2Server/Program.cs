@@ -8,11 +8,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Sip2Server
 {
@@ -37,46 +35,28 @@ namespace Sip2Server
                 }
             }
 
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
-            listener.Start();
-            Console.WriteLine("SIP2 stand-in listening on 127.0.0.1:" + args[0]);
-            while (true)
-            {
-                var client = listener.AcceptTcpClient();
-                new Thread(() => Serve(client)) { IsBackground = true }.Start();
-            }
+            Loopback.Listen("SIP2 stand-in", args[0], Serve);
         }
 
         /// <summary>
-        /// Answers each CR-terminated request of one connection until the client closes it.
+        /// Answers each CR-terminated request of one connection.
         /// </summary>
-        private static void Serve(TcpClient client)
+        private static void Serve(NetworkStream stream)
         {
-            try
+            var request = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) >= 0)
             {
-                using (client)
+                if (b == '\n')
+                    continue;
+                if (b != '\r')
                 {
-                    var stream = client.GetStream();
-                    var request = new List<byte>();
-                    int b;
-                    while ((b = stream.ReadByte()) >= 0)
-                    {
-                        if (b == '\n')
-                            continue;
-                        if (b != '\r')
-                        {
-                            request.Add((byte)b);
-                            continue;
-                        }
-                        var answer = _encoding.GetBytes(Answer(_encoding.GetString(request.ToArray())) + "\r");
-                        stream.Write(answer, 0, answer.Length);
-                        request.Clear();
-                    }
+                    request.Add((byte)b);
+                    continue;
                 }
-            }
-            catch (IOException)
-            {
-                // the client went away
+                var answer = _encoding.GetBytes(Answer(_encoding.GetString(request.ToArray())) + "\r");
+                stream.Write(answer, 0, answer.Length);
+                request.Clear();
             }
         }
 
