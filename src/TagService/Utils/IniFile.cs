@@ -82,7 +82,8 @@ namespace TagService.Utils
             if (sectionIndex < 0)
                 return -1;
 
-            for (var i = sectionIndex + 1; i < SectionEnd(lines, sectionIndex); i++)
+            var end = SectionEnd(lines, sectionIndex);
+            for (var i = sectionIndex + 1; i < end; i++)
             {
                 var eq = lines[i].IndexOf('=');
                 if (eq > 0 && string.Equals(lines[i].Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
