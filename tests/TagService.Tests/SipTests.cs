@@ -102,6 +102,15 @@ namespace TagService.Tests
         }
 
         [Fact]
+        public void DatesAreOnTheTwentyFourHourClock()
+        {
+            var afternoon = new System.DateTime(2026, 12, 14, 14, 26, 38);
+            Assert.Equal("20261214    142638", DateConverter.DateToSipFormat(afternoon));
+            Assert.Equal(afternoon, DateConverter.SipDateToDate("20261214    142638"));
+            Assert.Null(DateConverter.SipDateToDate("20261214 142638"));
+        }
+
+        [Fact]
         public void AReplyWithAWrongIdBadChecksumOrTooShortIsRefused()
         {
             var valid = new BookInfo("1", "LIB");

@@ -12,9 +12,9 @@ namespace TagService.SIP
         /// <returns></returns>
         public static string DateToSipFormat(DateTime date)
         {
-            // SIP date layout: 8-digit date, four spaces, 6-digit time, 18 characters in all. "hh"
-            // is the 12-hour clock, so 14:05:00 is written as 020500.
-            return date.ToString("yyyyMMdd    hhmmss");
+            // SIP date layout: 8-digit date, four spaces, 6-digit time, 18 characters in all,
+            // on the 24-hour clock: 14:05:00 is written as 140500.
+            return date.ToString("yyyyMMdd    HHmmss");
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace TagService.SIP
             }
 
             DateTime dateTime;
-            if(!DateTime.TryParseExact(value, "yyyyMMdd    hhmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime))
+            if(!DateTime.TryParseExact(value, "yyyyMMdd    HHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime))
             {
                 return null;
             }
