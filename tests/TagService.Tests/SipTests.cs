@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using TagService.SIP;
 using TagService.Utils;
@@ -20,6 +21,8 @@ namespace TagService.Tests
                 "login|tagservice|secret\n" +
                 "patron|R-1|1234|Иванова Мария|Взрослый|ivanova@example.org|B-1,B-2|B-3|B-4\n" +
                 "patron|R-2||Petrov Ivan|Student|petrov@example.org|||\n" +
+                "patron|R-3||PAUL BEAUMONT|Adult|paul@example.org|B-1||\n" +
+                "patron|R-4||Many Books|Adult|many@example.org|" + string.Join(",", Enumerable.Range(1, 300).Select(i => "B-" + i)) + "||\n" +
                 "item|B-1|Война и мир\n", Encoding.UTF8);
             StandIn.Start(Sip2Server.Program.Main, Port, data);
         }
@@ -99,6 +102,11 @@ namespace TagService.Tests
             Assert.Equal(new[] { "B-3" }, sip.GetRequestedDocs("R-1"));
             Assert.Equal(new[] { "B-4" }, sip.GetRecomendedDocs("R-1"));
             Assert.Empty(sip.GetClientChargedDocs("R-2"));
+            // The letters AU inside the name are not an item field.
+            Assert.Equal(new[] { "B-1" }, sip.GetClientChargedDocs("R-3"));
+            // A reply longer than one receive buffer comes whole, and the next one after it.
+            Assert.Equal(300, sip.GetClientChargedDocs("R-4").Count);
+            Assert.Equal("Война и мир", sip.GetDocInfo("B-1").Title);
         }
 
         [Fact]

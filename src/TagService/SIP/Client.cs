@@ -15,6 +15,11 @@ namespace TagService.SIP
         private Socket _socket;
 
         /// <summary>
+        /// Держит запрос и его ответ вместе
+        /// </summary>
+        private readonly object _sendLocker = new object();
+
+        /// <summary>
         /// IP-адрес сервера
         /// </summary>
         private readonly string _ip;
@@ -93,10 +98,9 @@ namespace TagService.SIP
 
             // Перевод в поток байт
             byte[] bytes = Settings.Instance.ConnectOptions.Encoding.GetBytes(req);
-            // Locking on the socket keeps one request and its reply together when commands come
-            // from several threads. Connect or Disconnect can swap _socket while this lock is
-            // held.
-            lock (_socket)
+            // The lock keeps one request and its reply together when commands come from several
+            // threads. A Connect or Disconnect from another thread meanwhile fails this command.
+            lock (_sendLocker)
             {
                 try
                 {
@@ -105,13 +109,17 @@ namespace TagService.SIP
 
                     // Получение ответа
                     bytes = new byte[2000];
-                    // A single Receive into 2000 bytes. A longer reply, or one split over several
-                    // TCP segments, arrives cut short and then fails the checksum check.
-                    _socket.Receive(bytes);
+                    // Receives until the reply ends with its CR (or LF), so a reply longer than
+                    // the buffer, or split over several TCP segments, comes whole.
+                    var reply = new System.IO.MemoryStream();
+                    int count;
+                    do
+                    {
+                        count = _socket.Receive(bytes);
+                        reply.Write(bytes, 0, count);
+                    } while (count > 0 && bytes[count - 1] != '\r' && bytes[count - 1] != '\n');
 
-                    // The buffer is zero-padded past the received bytes, so trailing NULs go along
-                    // with the CR/LF terminator.
-                    response = Settings.Instance.ConnectOptions.Encoding.GetString(bytes).TrimEnd('\0', '\r', '\n');
+                    response = Settings.Instance.ConnectOptions.Encoding.GetString(reply.ToArray()).TrimEnd('\0', '\r', '\n');
                 }
                 catch { }
             }
@@ -128,12 +136,9 @@ namespace TagService.SIP
                     return;
                 }
              
-                // Close runs only on a connected socket, but the reference is cleared either way,
-                // so the next SendCommand or Connect builds a new socket.
-                if (_socket.Connected)
-                {
-                    _socket.Close();
-                }
+                // Closes the socket even when it never connected or the connection dropped, and
+                // clears the reference, so the next SendCommand or Connect builds a new socket.
+                _socket.Close();
 
                 _socket = null;
             }

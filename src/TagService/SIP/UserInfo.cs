@@ -154,7 +154,7 @@ namespace TagService.SIP
                 switch (_type)
                 {
                     case UserBooksTypes.Holds:
-                        while (response.IndexOf("AU", System.StringComparison.Ordinal) >= 0)
+                        while (response.IndexOf("|AU", System.StringComparison.Ordinal) >= 0)
                         {
                             string id = StringParser.GetField(response, "AU");
                             if (!string.IsNullOrEmpty(id))
@@ -162,15 +162,15 @@ namespace TagService.SIP
                                 BookIds.Add(id);
                             }
 
-                            // Cuts the reply just past each match and searches again, collecting
-                            // every repeated field. This also matches the two letters inside other
-                            // values, and an empty value adds nothing.
-                            response = response.Remove(0, (response.IndexOf("AU", System.StringComparison.Ordinal) + 2));
+                            // Cuts the reply just past each "|AU" that GetField read and searches
+                            // again, collecting every repeated field. The two letters inside other
+                            // values are not matched, and an empty value adds nothing.
+                            response = response.Remove(0, (response.IndexOf("|AU", System.StringComparison.Ordinal) + 3));
                         }
                         break;
 
                     case UserBooksTypes.Orders:
-                        while (response.IndexOf("AS", System.StringComparison.Ordinal) >= 0)
+                        while (response.IndexOf("|AS", System.StringComparison.Ordinal) >= 0)
                         {
                             string id = StringParser.GetField(response, "AS");
                             if (!string.IsNullOrEmpty(id))
@@ -178,12 +178,12 @@ namespace TagService.SIP
                                 BookIds.Add(id);
                             }
 
-                            response = response.Remove(0, (response.IndexOf("AS", System.StringComparison.Ordinal) + 2));
+                            response = response.Remove(0, (response.IndexOf("|AS", System.StringComparison.Ordinal) + 3));
                         }
                         break;
 
                     case UserBooksTypes.Recommends:
-                        while (response.IndexOf("CD", System.StringComparison.Ordinal) >= 0)
+                        while (response.IndexOf("|CD", System.StringComparison.Ordinal) >= 0)
                         {
                             string id = StringParser.GetField(response, "CD");
                             if (!string.IsNullOrEmpty(id))
@@ -191,7 +191,7 @@ namespace TagService.SIP
                                 BookIds.Add(id);
                             }
 
-                            response = response.Remove(0, (response.IndexOf("CD", System.StringComparison.Ordinal) + 2));
+                            response = response.Remove(0, (response.IndexOf("|CD", System.StringComparison.Ordinal) + 3));
                         }
                         break;
                 }
