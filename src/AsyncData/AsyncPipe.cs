@@ -88,11 +88,12 @@ namespace AsyncData
         }
 
         /// <summary>
-        /// The elements are enumerated twice, once to test for emptiness and once to copy them, so
-        /// a one-shot sequence loses its first item.
+        /// The elements are copied first, since they are enumerated twice, once to test for
+        /// emptiness and once to queue them; so a one-shot sequence keeps its first item.
         /// </summary>
         public void PushArray(IEnumerable<PipeType> elements)
         {
+            elements = elements.ToArray();
             if (!elements.GetEnumerator().MoveNext())
             {
                 return;

@@ -108,6 +108,12 @@ namespace AsyncData
                 {
                     this.Data.Clear();
                     this.SetNoData();
+                    // The cleared items are never handed out, so only items already popped
+                    // are left to wait for.
+                    if (this.waitProcessItems == 0)
+                    {
+                        this.DataProcessed.Set();
+                    }
                 }
             }
         }
@@ -136,11 +142,12 @@ namespace AsyncData
         }
 
         /// <summary>
-        /// The probe enumerates elements once and the loop enumerates it again, so a single-pass
-        /// sequence loses its first item. Nulls are not filtered here as they are in Push.
+        /// The elements are copied first, so a single-pass sequence keeps its first item through
+        /// the probe. Nulls are not filtered here as they are in Push.
         /// </summary>
         public void PushArray(IEnumerable<PipeType> elements)
         {
+            elements = elements.ToArray();
             if (!elements.GetEnumerator().MoveNext())
             {
                 return;

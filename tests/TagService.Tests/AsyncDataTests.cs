@@ -69,6 +69,14 @@ namespace TagService.Tests
 
             moveOn.Set();
             Assert.True(processed.Join(5000));
+
+            // Items cleared before any consumer took them leave nothing to wait for.
+            var cleared = new AsyncProcessablePipe<int>();
+            cleared.Push(1);
+            cleared.Clear();
+            var clearedWait = new Thread(cleared.WaitForProcessed) { IsBackground = true };
+            clearedWait.Start();
+            Assert.True(clearedWait.Join(5000));
         }
 
         [Fact]
