@@ -123,8 +123,9 @@ namespace TagService
             // Indices 0 and 1 are the start and stop items, in the order CreateNotifyIconMenu adds
             // them. Start is enabled only while the reader is open and not sending; stop only
             // while sending.
-            menu.MenuItems[0].Enabled = IsReaderOpen.Value && !tmrSendKeys.IsEnabled;
-            menu.MenuItems[1].Enabled = IsReaderOpen.Value && tmrSendKeys.IsEnabled;
+            // The reader counts as closed until its first check reports.
+            menu.MenuItems[0].Enabled = IsReaderOpen == true && !tmrSendKeys.IsEnabled;
+            menu.MenuItems[1].Enabled = IsReaderOpen == true && tmrSendKeys.IsEnabled;
         }
 
         private void SetNewWorkMode(WorkMode mode)
@@ -147,8 +148,8 @@ namespace TagService
                     {
                         (tiRead.Content as Views.ReadingView).Stop();
                         (tiWrite.Content as Views.WriteView).Stop();
-                        // Sending starts automatically only when the state is Stopped.
-                        if (_sendCharState == SendCharState.Stopped)
+                        // Sending starts, or resumes, unless it was stopped from the tray menu.
+                        if (_sendCharState == SendCharState.Started)
                             StartSendChar(this, null);
                         tmrUpdateMenu.Start();
                         break;
@@ -203,9 +204,9 @@ namespace TagService
             if (!Settings.Instance.OnlyUniqueReads || snString != lastReadedString)
             {
                 CheckLang();
-                // SendKeys treats characters such as + ^ % ~ ( ) { } as key codes, so such
-                // characters in tag data are not typed literally.
-                SendKeys.SendWait(snString + (Settings.Instance.AddEnter ? "\n" : ""));
+                // SendKeys treats characters such as + ^ % ~ ( ) { } [ ] as key codes, so such
+                // characters in tag data are put in braces to be typed literally.
+                SendKeys.SendWait(System.Text.RegularExpressions.Regex.Replace(snString, @"[+^%~(){}\[\]]", "{$0}") + (Settings.Instance.AddEnter ? "\n" : ""));
             }
             lastReadedString = snString;
 
@@ -357,7 +358,11 @@ namespace TagService
         void UpdateTrayIcon(bool value)
         {            
             var iconStr = value ? "green.ico" : "red.ico";
-            notifyIcon.Icon = new Icon(System.Windows.Application.GetResourceStream(new Uri($"pack://application:,,,/Images/{iconStr}")).Stream);
+            // The old icon and the resource stream are released, since this runs on every check.
+            var oldIcon = notifyIcon.Icon;
+            using (var stream = System.Windows.Application.GetResourceStream(new Uri($"pack://application:,,,/Images/{iconStr}")).Stream)
+                notifyIcon.Icon = new Icon(stream);
+            oldIcon?.Dispose();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -77,7 +77,7 @@ namespace TagService
                 {
                      return Sn2Dm;
                 }
-                foreach (var Sn_record in res.ToString().Split(','))
+                foreach (var Sn_record in res.ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     var record = Sn_record.Split('=');
                     // A serial with no '=' part is a tag without item data.

@@ -168,10 +168,11 @@ namespace TagService.Views
                 if (Tags[0] == null)
                 {
                     Tags[0] = tag;
-                    await tag.LoadName();
+                    // Checked before the name loads, while a new gap cannot yet push the tag down.
                     if (Tags.Count > 1)
                         if (Tags[1].Sn == tag.Sn)
                             Tags.RemoveAt(1);
+                    await tag.LoadName();
                     return;
                 }
 
