@@ -103,7 +103,7 @@ namespace TagService
         public MainWindow()
         {
             InitializeComponent();
-            bwIsReaderOpen = new BWIsReaderOpen(GetReaderState);
+            bwIsReaderOpen = new BWIsReaderOpen(SetReaderState);
             tmrCheckReaderIsConnect.Tick += TmrCheckReaderIsConnect_Tick;
             tmrUpdateMenu.Tick += TmrUpdateMenu_Tick;
             tmrSendKeys.Tick += TmrSendKeys_Tick;
@@ -212,7 +212,7 @@ namespace TagService
 
 
 
-            void _langHandler()
+            void SetEnglishLayout()
             {
                 int lang = LoadKeyboardLayout("00000409", 1);
                 // The request is posted to the window that has focus, because the keys are sent
@@ -227,7 +227,7 @@ namespace TagService
                     // window. Any failure is ignored, so typing still goes ahead.
                     if (CultureInfo.CurrentCulture.ToString() == "ru-RU")
                     {
-                        _langHandler();
+                        SetEnglishLayout();
                     }
                 }
                 catch { }
@@ -262,7 +262,7 @@ namespace TagService
 
         private void TmrCheckReaderIsConnect_Tick(object sender, EventArgs e)
         {
-            // The check runs in the background and reports through GetReaderState.
+            // The check runs in the background and reports through SetReaderState.
             bwIsReaderOpen.Run();
         }
 
@@ -338,7 +338,7 @@ namespace TagService
 
         #region reader checks
 
-        private void GetReaderState(bool isOpen)
+        private void SetReaderState(bool isOpen)
         {
             IsReaderOpen = isOpen;
         }

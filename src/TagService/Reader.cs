@@ -59,23 +59,23 @@ namespace TagService
         /// </summary>
         public List<Tag> GetSnDms(bool readEas=true, bool readDm= true)
         {
-            List<Tag> Sn2Dm = new List<Tag>();
+            List<Tag> tags = new List<Tag>();
             if(!IsConnected())
             {
-                return Sn2Dm;
+                return tags;
             }
             try
             {
                 // The result is capped by this 1000-character buffer.
                 var res = new StringBuilder(1000);
-                int artsCount = 0;
+                int tagsCount = 0;
                 lock (App.ReaderLocker)
                 {
-                    Readers.RfidReadDataByCfgPtr(ref artsCount, res, _readerNo, readDm ? 1 : 0, readEas ? 1 : 0, -1);
+                    Readers.RfidReadDataByCfgPtr(ref tagsCount, res, _readerNo, readDm ? 1 : 0, readEas ? 1 : 0, -1);
                 }
-                if (artsCount == 0)
+                if (tagsCount == 0)
                 {
-                     return Sn2Dm;
+                     return tags;
                 }
                 foreach (var Sn_record in res.ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -83,7 +83,7 @@ namespace TagService
                     // A serial with no '=' part is a tag without item data.
                     if(record.Length==1 && !string.IsNullOrEmpty(record[0]))
                     {
-                        Sn2Dm.Add(new Tag() { Sn = record[0], Dm = null, IsUseDm = false });
+                        tags.Add(new Tag() { Sn = record[0], Dm = null, IsUseDm = false });
                         continue;
                     }
                     // A record such as "sn=" with an empty serial falls through to here and is
@@ -101,7 +101,7 @@ namespace TagService
                         {
                             emptyTag.Eas = null;
                         }
-                        Sn2Dm.Add(emptyTag);
+                        tags.Add(emptyTag);
 
                         continue;
                     }
@@ -114,12 +114,12 @@ namespace TagService
                     if (!Enum.TryParse<TypeUsage>(record_components[offset], out tpe))
                     {
                         //нет расширения Dm DashBoardApp
-                        Sn2Dm.Add(new Tag() { Sn = record[0], Dm = null });
+                        tags.Add(new Tag() { Sn = record[0], Dm = null });
                         continue;
                     }// тэг c Dm_DashBoardApp
                     try
                     {
-                        Sn2Dm.Add(new Tag()
+                        tags.Add(new Tag()
                         {
                             Sn = record[0],
                             Eas=eas,
@@ -142,11 +142,11 @@ namespace TagService
                         continue;
                     }
                 }
-                return Sn2Dm;
+                return tags;
             }
             catch(Exception)
             {
-                return Sn2Dm;
+                return tags;
             }
         }
 
@@ -203,13 +203,13 @@ namespace TagService
                     return false;
                 }
                 var SnBuilder = new StringBuilder(sn);
-                byte eaSvalue = 0;
+                byte easValue = 0;
                 int res = 0;
                 lock (App.ReaderLocker)
                 {
-                    res = Readers.RfidEASGetPtr(SnBuilder, ref eaSvalue, _readerNo);
+                    res = Readers.RfidEASGetPtr(SnBuilder, ref easValue, _readerNo);
                 }
-                return res == 1 && eaSvalue == 1;
+                return res == 1 && easValue == 1;
             }
             catch
             {

@@ -2,10 +2,10 @@ namespace TagService.Models
 {
     public class Status
     {
-        public Status(string msg, bool withDelay = true)
+        public Status(string msg, bool isSuccess = true)
         {
             Message = msg;
-            IsSuccess = withDelay;
+            IsSuccess = isSuccess;
         }
 
         /// <summary>

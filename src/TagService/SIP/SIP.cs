@@ -100,28 +100,28 @@ namespace TagService.SIP
 
         public List<string> GetRequestedDocs(string clientId)
         {
-            var recodedDocs = new List<string>();
+            var docIds = new List<string>();
 
             var userInfo = new UserInfo(clientId, "", UserInfo.UserBooksTypes.Orders);
             if (_client.SendCommand(userInfo))
             {
-                recodedDocs = userInfo.BookIds;
+                docIds = userInfo.BookIds;
             }
 
-            return recodedDocs;
+            return docIds;
         }
 
         public List<string> GetRecomendedDocs(string clientId)
         {
-            var recodedDocs = new List<string>();
+            var docIds = new List<string>();
 
             var userInfo = new UserInfo(clientId, "", UserInfo.UserBooksTypes.Recommends);
             if (_client.SendCommand(userInfo))
             {
-                recodedDocs = userInfo.BookIds;
+                docIds = userInfo.BookIds;
             }
 
-            return recodedDocs;
+            return docIds;
         }
 
         /// <summary>

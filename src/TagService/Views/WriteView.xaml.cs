@@ -127,7 +127,7 @@ namespace TagService.Views
         {
             if (TagToWrite == null)
             {
-                (Application.Current.MainWindow as MainWindow).Status = new Status("Не найдена метка для записи", withDelay: false);
+                (Application.Current.MainWindow as MainWindow).Status = new Status("Не найдена метка для записи", isSuccess: false);
                 return;
             }
 
@@ -175,7 +175,7 @@ namespace TagService.Views
 
             if (!writeDmResult)
             {
-                (Application.Current.MainWindow as MainWindow).Status = new Status("Ошибка записи", withDelay: false);
+                (Application.Current.MainWindow as MainWindow).Status = new Status("Ошибка записи", isSuccess: false);
             }
             else
             {
@@ -199,13 +199,13 @@ namespace TagService.Views
             // remains.
             if (tags.Count > 1)
             {
-                (Application.Current.MainWindow as MainWindow).Status = new Status("На считывателе > 1 метки", withDelay: false);
+                (Application.Current.MainWindow as MainWindow).Status = new Status("На считывателе > 1 метки", isSuccess: false);
                 TagToWrite = null;
                 return;
             }
             if (tags.Count == 0)
             {
-                (Application.Current.MainWindow as MainWindow).Status = new Status("Метка не найдена", withDelay: false);
+                (Application.Current.MainWindow as MainWindow).Status = new Status("Метка не найдена", isSuccess: false);
                 TagToWrite = null;
                 return;
             }
