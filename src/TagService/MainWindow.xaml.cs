@@ -53,7 +53,7 @@ namespace TagService
         DispatcherTimer tmrSendKeys = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
         DispatcherTimer tmrUpdateMenu = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
 
-        TagService.Rfid.BWIsReaderOpen bwIsReaderOpen;
+        BWIsReaderOpen bwIsReaderOpen;
 
         Models.Status _status = new Models.Status("", true);
         public TagService.Models.Status Status
@@ -139,8 +139,8 @@ namespace TagService
                         tmrUpdateMenu.Stop();
                         switch (tcModes.SelectedIndex)
                         {
-                            case 0: ((tiRead.Content as Views.ReadingView)).Start(); break;
-                            case 1: ((tiWrite.Content as Views.WriteView)).Start(); break;
+                            case 0: (tiRead.Content as Views.ReadingView).Start(); break;
+                            case 1: (tiWrite.Content as Views.WriteView).Start(); break;
                         }
                         break;
                     }

@@ -106,7 +106,7 @@ namespace TagService
                         continue;
                     }
                     //Если синтаксис конструкции нормальный, проверка на наличие тэгов кроме DM15
-                    var eas = readEas ?(record_components[0] == "1") : false;
+                    var eas = readEas && record_components[0] == "1";
                     // With EAS requested, the item fields follow it; for example
                     // "E1=1;0;1;2;ID;RU;X" has offset 1 with usage type 0.
                     int offset = readEas ? 1 : 0;

@@ -64,9 +64,8 @@ namespace TagService.Rfid
             try
             {
                 // Считываем
-                bool isconn = App.Reader.IsConnected();
                 // A reader exception counts as not connected, so the callback always gets a value.
-                e.Result = isconn;
+                e.Result = App.Reader.IsConnected();
             }
             catch (Exception)
             {

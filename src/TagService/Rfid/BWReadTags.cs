@@ -66,11 +66,8 @@ namespace TagService.Rfid
         {
             try
             {
-                var tags = new List<Tag>();
-
                 //Считываем
-                tags = App.Reader.GetSnDms(_getEas, true);
-                e.Result = tags;
+                e.Result = App.Reader.GetSnDms(_getEas, true);
             }
             catch
             {

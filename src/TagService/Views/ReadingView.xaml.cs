@@ -134,12 +134,12 @@ namespace TagService.Views
             // remains.
             if (tags.Count > 1)
             {
-                ((Application.Current.MainWindow as MainWindow)).Status = new Status("На считывателе > 1 метки", isSuccess: false);
+                (Application.Current.MainWindow as MainWindow).Status = new Status("На считывателе > 1 метки", isSuccess: false);
                 return;
             }
             else
             {
-                ((Application.Current.MainWindow as MainWindow)).Status = new Status("", isSuccess: true);
+                (Application.Current.MainWindow as MainWindow).Status = new Status("", isSuccess: true);
             }
 
 

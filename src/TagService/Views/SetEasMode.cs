@@ -9,9 +9,9 @@ namespace TagService.Views
     {
         [Description("Не изменять")]
         None,
-        [System.ComponentModel.Description("Установить")]
+        [Description("Установить")]
         Set,
-        [System.ComponentModel.Description("Снять")]
+        [Description("Снять")]
         Reset,
     }
 }

@@ -168,7 +168,7 @@ namespace TagService.Views
             }
 
             if (Settings.Instance.PlaySound)
-                App.Reader.PlaySound((writeDmResult && writeEasResult) ? true : false);
+                App.Reader.PlaySound(writeDmResult && writeEasResult);
 
 
             WriteResult = writeDmResult;
