@@ -6,7 +6,7 @@ namespace TagService.SIP
     public class Login : ICommand
     {
         /// <summary>
-        /// kИдентификатор запроса
+        /// Идентификатор запроса
         /// </summary>
         private const string RequestId = "93";
 

@@ -38,7 +38,7 @@ namespace TagService.SIP
         }
 
         /// <summary>
-        /// Сonnected does it 
+        /// Is connected
         /// </summary>
         public bool IsConnected
         {

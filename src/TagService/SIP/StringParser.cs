@@ -5,7 +5,7 @@ namespace TagService.SIP
     internal static class StringParser
     {
         /// <summary>
-        /// Parce a string
+        /// Parse a string
         /// </summary>
         /// <param name="data">string</param>
         /// <param name="fieldId">field</param>

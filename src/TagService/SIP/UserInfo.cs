@@ -68,7 +68,7 @@ namespace TagService.SIP
         public string EMail;
 
         /// <summary>
-        /// Idторов книг
+        /// Id книг
         /// </summary>
         public List<string> BookIds = new List<string>();
 
@@ -91,7 +91,7 @@ namespace TagService.SIP
 
         public string CreateRequest()
         {
-            // Patron information request: language "001", then the transaction date, then a
+            // Patron information request: language "015" (Russian), then the transaction date, then a
             // 10-character summary. The single 'Y' position picks which item list the server
             // returns.
             _request = RequestId + '0' + "1" + '5' + DateConverter.DateToSipFormat(System.DateTime.Now);

@@ -10,7 +10,7 @@ namespace TagService.Utils
     /// </summary>
     public class Settings : INotifyPropertyChanged
     {
-        #region Singlethon
+        #region Singleton
 
         private static Settings _instance;
 
