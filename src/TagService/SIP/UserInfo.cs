@@ -91,9 +91,9 @@ namespace TagService.SIP
 
         public string CreateRequest()
         {
-            // Patron information request: language "015" (Russian), then the transaction date, then a
-            // 10-character summary. The single 'Y' position picks which item list the server
-            // returns.
+            // Patron information request: language "015" (Russian), then the transaction date,
+            // then a 10-character summary. The single 'Y' position picks which item list the
+            // server returns.
             _request = RequestId + '0' + "1" + '5' + DateConverter.DateToSipFormat(System.DateTime.Now);
 
             switch (_type)
